@@ -80,9 +80,7 @@ namespace TALDANEX.Build.RasterizeBuilder.Tests
         {
             using (TestStore tStore = new TestStore("maps/m.xml", MapXml("m", "><SpatialSheet ID=\"s\">" + Entry("a", "Red") + "</SpatialSheet>"), "features/a.wkt", Strip(10, 20)))
             {
-                TALDANEX.Entities.MapEntities.Map tMap = new ServerCallAgent(tStore.Connection).GetMapFullByMapID("m", "sys");
-                byte[] tPng = new MapReader(40, tMap, Wgs84, Wgs84, tStore.Connection).Read(0, 0, 0, new Range(0, 0, 40, 40));
-                Bitmap tTile = new Bitmap(new MemoryStream(tPng));
+                Bitmap tTile = this.ReadMap(tStore);
                 Assert.Equal(new Size(40, 40), tTile.Size);
                 AssertPixel(Color.Red, tTile, 15, 20);
                 AssertPixel(Color.White, tTile, 5, 20);
@@ -144,7 +142,7 @@ namespace TALDANEX.Build.RasterizeBuilder.Tests
         public void ModelBuilderReadsOnlyTilesOverlappingTheBuildRange()
         {
             this.m_Model = new DOMModel { LevelCount = 3, ModelRange = new Range(0, 0, 40, 40) };
-            new ModelBuilder(this.m_Model, this, this, new Range(5, 25, 15, 35), this).Excute();
+            new ModelBuilder(this.m_Model, this, this, new Range(5, 20, 15, 35), this).Excute();
             Assert.Equal(new List<string> { "read 0 0 0: 0 0 40 40", "write 0 0 0", "1 of 6", "read 1 0 0: 0 20 20 40", "write 1 0 0", "2 of 6",
                 "read 2 0 0: 0 30 10 40", "write 2 0 0", "3 of 6", "read 2 0 1: 10 30 20 40", "write 2 0 1", "4 of 6",
                 "read 2 1 0: 0 20 10 30", "write 2 1 0", "5 of 6", "read 2 1 1: 10 20 20 30", "write 2 1 1", "6 of 6" }, this.m_Calls);
@@ -162,6 +160,9 @@ namespace TALDANEX.Build.RasterizeBuilder.Tests
             Assert.Equal(30, y, 6);
         }
 
+        /// <summary>
+        /// Map m's tile (0,0)-(40,40), read with a MapReader of 40 pixels and no DOMModel.
+        /// </summary>
         private Bitmap ReadMap(TestStore store)
         {
             TALDANEX.Entities.MapEntities.Map tMap = new ServerCallAgent(store.Connection).GetMapFullByMapID("m", "sys");
