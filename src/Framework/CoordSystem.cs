@@ -16,6 +16,8 @@ namespace TALDANEX.CoordSystem
     {
         private string m_Data;
         private ProjNet.CoordinateSystems.CoordinateSystem m_System;
+        private ProjNet.CoordinateSystems.CoordinateSystem m_TargetSystem;
+        private ICoordinateTransformation m_Transformation;
 
         public string Data
         {
@@ -24,6 +26,7 @@ namespace TALDANEX.CoordSystem
             {
                 this.m_Data = value;
                 this.m_System = new CoordinateSystemFactory().CreateFromWkt(value);
+                this.m_TargetSystem = null;
             }
         }
         public CoordSystemType CoordSystemType
@@ -39,8 +42,14 @@ namespace TALDANEX.CoordSystem
             {
                 return;
             }
-            ICoordinateTransformation tTransformation = new CoordinateTransformationFactory().CreateFromCoordinateSystems(this.m_System, target.m_System);
-            tTransformation.MathTransform.Transform(ref x, ref y, ref z);
+            // A layer converts every point of a tile into the same target: the transformation is
+            // made once for it.
+            if (this.m_TargetSystem != target.m_System)
+            {
+                this.m_Transformation = new CoordinateTransformationFactory().CreateFromCoordinateSystems(this.m_System, target.m_System);
+                this.m_TargetSystem = target.m_System;
+            }
+            this.m_Transformation.MathTransform.Transform(ref x, ref y, ref z);
         }
     }
 }
