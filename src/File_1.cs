@@ -56,14 +56,18 @@ namespace TALDANEX.Build.RasterizeBuilder
                 string tdata = m_ServerCallAgent.QueryCoordSysData(aMap.CoordinateSysID);
                 CoordSystem.CoordSystem tcoord = new CoordSystem.CoordSystem();
                 tcoord.Data = tdata;
-                // Transform receives the model range corners by ref, so it may write converted
-                // values back into the shared DOMModel range.
-                tcoord.Transform(ref this.m_Dommodel.ModelRange.XLow, ref this.m_Dommodel.ModelRange.YLow, ref YHight, this.m_ViewCoordSys);
-                tcoord.Transform(ref this.m_Dommodel.ModelRange.XHigh, ref this.m_Dommodel.ModelRange.YHigh, ref XHight, this.m_ViewCoordSys);
+                // Transform receives copies of the model range corners by ref, so the shared
+                // DOMModel range keeps its values.
+                double tXLow = this.m_Dommodel.ModelRange.XLow;
+                double tYLow = this.m_Dommodel.ModelRange.YLow;
+                double tXHigh = this.m_Dommodel.ModelRange.XHigh;
+                double tYHigh = this.m_Dommodel.ModelRange.YHigh;
+                tcoord.Transform(ref tXLow, ref tYLow, ref YHight, this.m_ViewCoordSys);
+                tcoord.Transform(ref tXHigh, ref tYHigh, ref XHight, this.m_ViewCoordSys);
                 MapReader mapReader = new MapReader(this.m_Dommodel, aMap, tcoord, m_ViewCoordSys, m_Connection);
                 // Maps draw in the order they were collected, so a later map paints over an
                 // earlier one in the same tile.
-                mapReader.Render((TALDANEX.Map.Rendering.DrawArgs2D)drawArgs);
+                mapReader._Render((TALDANEX.Map.Rendering.DrawArgs2D)drawArgs);
             }
         }
         /// <summary>
@@ -114,7 +118,12 @@ namespace TALDANEX.Build.RasterizeBuilder
             // The PNG bytes returned here are what the block writer stores.
             MemoryStream stream = new MemoryStream();
             bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
-            bitmap.Save("e:\\cc\\" + string.Format("{0}-{1}-{2}-{3}", m_MapCatalog.GetAttrByName("NAME").ToString().Replace(':', '_'), level, row, col) + ".png");
+            if (Directory.Exists("e:\\cc"))
+            {
+                bitmap.Save("e:\\cc\\" + string.Format("{0}-{1}-{2}-{3}", m_MapCatalog.GetAttrByName("NAME").ToString().Replace(':', '_'), level, row, col) + ".png");
+            }
+            m_DrawArgs2D.Graphics.Dispose();
+            bitmap.Dispose();
             return stream.ToArray();
         }
         #endregion
@@ -170,7 +179,12 @@ namespace TALDANEX.Build.RasterizeBuilder
             Render(m_DrawArgs2D);
             MemoryStream stream = new MemoryStream();
             bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
-            bitmap.Save("e:\\cc\\" + string.Format("{0}_{1}_{2}_{3}", m_SheetEntry.Name, level, row, col) + ".png");
+            if (Directory.Exists("e:\\cc"))
+            {
+                bitmap.Save("e:\\cc\\" + string.Format("{0}_{1}_{2}_{3}", m_SheetEntry.Name, level, row, col).Replace(':', '_') + ".png");
+            }
+            m_DrawArgs2D.Graphics.Dispose();
+            bitmap.Dispose();
             return stream.ToArray();
         }
         #endregion

@@ -74,8 +74,8 @@ namespace TALDANEX.Build.RasterizeBuilder
             TALDANEX.Entities.MapEntities.Map tmap = m_Map;
             // SHEETORDER lists sheet IDs. When it is set, sheets not listed are dropped and their
             // slots stay null at the end of the array. When it is absent, every sheet is used in
-            // stored order.
-            string[] tsheetoder = (string[])tmap.GetAttrByName("SHEETORDER");
+            // stored order. Like SPATIALENTRYORDER, it can be DBNull when it was never set.
+            string[] tsheetoder = tmap.GetAttrByName("SHEETORDER") as string[];
 
             if (tsheetoder != null)
             {
@@ -278,7 +278,12 @@ namespace TALDANEX.Build.RasterizeBuilder
             _Render(m_DrawArgs2D);
             MemoryStream stream = new MemoryStream();
             bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
-            bitmap.Save("e:\\cc\\" + string.Format("{0}-{1}-{2}-{3}", m_Map.Name.Replace(':', '_'), level, row, col) + ".png");
+            if (Directory.Exists("e:\\cc"))
+            {
+                bitmap.Save("e:\\cc\\" + string.Format("{0}-{1}-{2}-{3}", m_Map.Name.Replace(':', '_'), level, row, col) + ".png");
+            }
+            m_DrawArgs2D.Graphics.Dispose();
+            bitmap.Dispose();
             return stream.ToArray();
             #endregion
 

@@ -34,6 +34,7 @@ namespace TALDANEX.Build.RasterizeBuilder.Tests
                 AssertPixel(Color.Blue, tStore.Tile("e", 1, 0, 1), 20, 20);
                 AssertPixel(Color.Red, tStore.Tile("e", 1, 1, 0), 30, 10);
                 AssertPixel(Color.White, tStore.Tile("e", 1, 1, 0), 10, 10);
+                Assert.False(File.Exists("e:\\cc\\e_0_0_0.png"));
             }
         }
 
@@ -66,12 +67,15 @@ namespace TALDANEX.Build.RasterizeBuilder.Tests
                 tCatalog.SetAttrByName("NAME", "root");
                 tCatalog.Maps.Add(new TALDANEX.Entities.MapEntities.Map { ObjectID = "m1" });
                 tCatalog.MapCatalogs.Add(tChild);
-                DOMModel tModel = new DOMModel { ID = "cat", CellSize = 40, LevelCount = 1, ModelRange = new Range(0, 0, 40, 40) };
-                new VectorMapCatalogBuilder(tCatalog, tModel, tModel.ModelRange, this, Wgs84, tStore.Connection).Execute();
+                // The maps are in wgs84 and the view in Mercator: the model range stays as it was given.
+                DOMModel tModel = new DOMModel { ID = "cat", CellSize = 40, LevelCount = 1, ModelRange = new Range(0, 0, 4452779.63, 4452779.63) };
+                new VectorMapCatalogBuilder(tCatalog, tModel, tModel.ModelRange, this, Mercator, tStore.Connection).Execute();
                 Bitmap tTile = tStore.Tile("cat", 0, 0, 0);
                 AssertPixel(Color.Red, tTile, 15, 20);
                 AssertPixel(Color.Blue, tTile, 25, 20);
                 AssertPixel(Color.White, tTile, 35, 20);
+                Assert.Equal(new double[] { 0, 0, 4452779.63, 4452779.63 }, new double[] { tModel.ModelRange.XLow, tModel.ModelRange.YLow, tModel.ModelRange.XHigh, tModel.ModelRange.YHigh });
+                Assert.False(File.Exists("e:\\cc\\root-0-0-0.png"));
             }
         }
 
@@ -80,10 +84,12 @@ namespace TALDANEX.Build.RasterizeBuilder.Tests
         {
             using (TestStore tStore = new TestStore("maps/m.xml", MapXml("m", "><SpatialSheet ID=\"s\">" + Entry("a", "Red") + "</SpatialSheet>"), "features/a.wkt", Strip(10, 20)))
             {
-                Bitmap tTile = this.ReadMap(tStore);
+                // A SHEETORDER that was never set can come as DBNull: the sheets keep their stored order.
+                Bitmap tTile = this.ReadMap(tStore, System.DBNull.Value);
                 Assert.Equal(new Size(40, 40), tTile.Size);
                 AssertPixel(Color.Red, tTile, 15, 20);
                 AssertPixel(Color.White, tTile, 5, 20);
+                Assert.False(File.Exists("e:\\cc\\m-0-0-0.png"));
             }
         }
 
@@ -161,11 +167,16 @@ namespace TALDANEX.Build.RasterizeBuilder.Tests
         }
 
         /// <summary>
-        /// Map m's tile (0,0)-(40,40), read with a MapReader of 40 pixels and no DOMModel.
+        /// Map m's tile (0,0)-(40,40), read with a MapReader of 40 pixels and no DOMModel; a
+        /// sheetOrder other than null replaces the map's SHEETORDER.
         /// </summary>
-        private Bitmap ReadMap(TestStore store)
+        private Bitmap ReadMap(TestStore store, object sheetOrder = null)
         {
             TALDANEX.Entities.MapEntities.Map tMap = new ServerCallAgent(store.Connection).GetMapFullByMapID("m", "sys");
+            if (sheetOrder != null)
+            {
+                tMap.SetAttrByName("SHEETORDER", sheetOrder);
+            }
             return new Bitmap(new MemoryStream(new MapReader(40, tMap, Wgs84, Wgs84, store.Connection).Read(0, 0, 0, new Range(0, 0, 40, 40))));
         }
 

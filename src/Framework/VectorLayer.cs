@@ -55,23 +55,33 @@ namespace TALDANEX.Map.Layers
             else if (geometry is Polygon)
             {
                 Polygon tPolygon = (Polygon)geometry;
-                GraphicsPath tPath = new GraphicsPath(FillMode.Alternate);
-                tPath.AddPolygon(this.ToPixels(tPolygon.ExteriorRing, drawArgs));
-                for (int i = 0; i < tPolygon.NumInteriorRings; i++)
+                using (GraphicsPath tPath = new GraphicsPath(FillMode.Alternate))
+                using (SolidBrush tBrush = new SolidBrush(this.Style.FillColor))
+                using (Pen tPen = new Pen(this.Style.LineColor, this.Style.LineWidth))
                 {
-                    tPath.AddPolygon(this.ToPixels(tPolygon.GetInteriorRingN(i), drawArgs));
+                    tPath.AddPolygon(this.ToPixels(tPolygon.ExteriorRing, drawArgs));
+                    for (int i = 0; i < tPolygon.NumInteriorRings; i++)
+                    {
+                        tPath.AddPolygon(this.ToPixels(tPolygon.GetInteriorRingN(i), drawArgs));
+                    }
+                    tGraphics.FillPath(tBrush, tPath);
+                    tGraphics.DrawPath(tPen, tPath);
                 }
-                tGraphics.FillPath(new SolidBrush(this.Style.FillColor), tPath);
-                tGraphics.DrawPath(new Pen(this.Style.LineColor, this.Style.LineWidth), tPath);
             }
             else if (geometry is LineString)
             {
-                tGraphics.DrawLines(new Pen(this.Style.LineColor, this.Style.LineWidth), this.ToPixels(geometry, drawArgs));
+                using (Pen tPen = new Pen(this.Style.LineColor, this.Style.LineWidth))
+                {
+                    tGraphics.DrawLines(tPen, this.ToPixels(geometry, drawArgs));
+                }
             }
             else if (geometry is NetTopologySuite.Geometries.Point)
             {
                 PointF tPoint = this.ToPixels(geometry, drawArgs)[0];
-                tGraphics.FillEllipse(new SolidBrush(this.Style.LineColor), tPoint.X - 2, tPoint.Y - 2, 4, 4);
+                using (SolidBrush tBrush = new SolidBrush(this.Style.LineColor))
+                {
+                    tGraphics.FillEllipse(tBrush, tPoint.X - 2, tPoint.Y - 2, 4, 4);
+                }
             }
         }
         /// <summary>
