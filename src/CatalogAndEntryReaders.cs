@@ -29,7 +29,7 @@ namespace TALDANEX.Build.RasterizeBuilder
         private Connection m_Connection;
         private ServerCallAgent m_ServerCallAgent;
         private CoordSystem.CoordSystem m_ViewCoordSys;
-        private List<TALDANEX.Entities.MapEntities.Map> tMapCatalogList = new List<TALDANEX.Entities.MapEntities.Map>();
+        private List<TALDANEX.Entities.MapEntities.Map> m_MapList = new List<TALDANEX.Entities.MapEntities.Map>();
         /// <summary>
         /// The catalog tree is flattened once here, so maps added to the catalog afterwards are not
         /// drawn by this reader. The range argument is not kept.
@@ -45,12 +45,12 @@ namespace TALDANEX.Build.RasterizeBuilder
         }
         public void Render(DrawArgs drawArgs)
         {
-            for (int i = 0; i < tMapCatalogList.Count; i++)
+            for (int i = 0; i < m_MapList.Count; i++)
             {
                 // Each map is fetched from the server again on every call. One tile therefore
                 // costs one map request and one coordinate-system query for each map in the
                 // catalog.
-                TALDANEX.Entities.MapEntities.Map aMap = m_ServerCallAgent.GetMapFullByMapID(tMapCatalogList[i].ObjectID, m_Connection.SystemID);
+                TALDANEX.Entities.MapEntities.Map aMap = m_ServerCallAgent.GetMapFullByMapID(m_MapList[i].ObjectID, m_Connection.SystemID);
                 double YHight = 0;
                 double XHight = 0;
                 string tdata = m_ServerCallAgent.QueryCoordSysData(aMap.CoordinateSysID);
@@ -82,7 +82,7 @@ namespace TALDANEX.Build.RasterizeBuilder
             }
             for (int j = 0; j < mapCatalog.Maps.Count; j++)
             {
-                tMapCatalogList.Add((TALDANEX.Entities.MapEntities.Map)mapCatalog.Maps[j]);
+                m_MapList.Add((TALDANEX.Entities.MapEntities.Map)mapCatalog.Maps[j]);
             }
         }
         #region 实现IBlockReader接口

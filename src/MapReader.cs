@@ -31,7 +31,7 @@ namespace TALDANEX.Build.RasterizeBuilder
         private TALDANEX.CoordSystem.CoordSystem m_StorageCoordSystem;
         private TALDANEX.CoordSystem.CoordSystem m_ViewCoordSystem;
 
-        private List<LayerItem> m_mapList = new List<LayerItem>();
+        private List<LayerItem> m_LayerList = new List<LayerItem>();
 
         //额外的参数
         private DrawArgs2D m_DrawArgs2D;
@@ -176,7 +176,7 @@ namespace TALDANEX.Build.RasterizeBuilder
                         continue;
                     }
                     VectorRasterizeReader tmapReader = new VectorRasterizeReader(m_DomModel, tsheetEntry, m_StorageCoordSystem, this.m_ViewCoordSystem, m_Map.Scale, this.m_Connection);
-                    m_mapList.Add(new LayerItem(tmapReader, tsheetEntry));
+                    m_LayerList.Add(new LayerItem(tmapReader, tsheetEntry));
 
 
                 }
@@ -188,7 +188,7 @@ namespace TALDANEX.Build.RasterizeBuilder
 
                     SheetEntry tsheetEntry = (SheetEntry)spatialSheet.SheetEntries[i];
                     VectorRasterizeReader tmapReader = new VectorRasterizeReader(m_DomModel, tsheetEntry, m_StorageCoordSystem, this.m_ViewCoordSystem, m_Map.Scale, this.m_Connection);
-                    m_mapList.Add(new LayerItem(tmapReader, tsheetEntry));
+                    m_LayerList.Add(new LayerItem(tmapReader, tsheetEntry));
                 }
             }
         }
@@ -216,10 +216,10 @@ namespace TALDANEX.Build.RasterizeBuilder
         #region Render
         public void Render(DrawArgs2D drawArgs)
         {
-            for (int i = 0; i < m_mapList.Count; i++)
+            for (int i = 0; i < m_LayerList.Count; i++)
             {
 
-                LayerItem tLayerItem = m_mapList[i];
+                LayerItem tLayerItem = m_LayerList[i];
                 if (!tLayerItem.entry.Visible)
                 {
                     continue;
