@@ -75,42 +75,42 @@ namespace TALDANEX.Build.RasterizeBuilder
             // SHEETORDER lists sheet IDs. When it is set, sheets not listed are dropped and their
             // slots stay null at the end of the array. When it is absent, every sheet is used in
             // stored order. Like SPATIALENTRYORDER, it can be DBNull when it was never set.
-            string[] tsheetoder = tmap.GetAttrByName("SHEETORDER") as string[];
+            string[] tSheetOrder = tmap.GetAttrByName("SHEETORDER") as string[];
 
-            if (tsheetoder != null)
+            if (tSheetOrder != null)
             {
                 Sheet[] tSheets = new Sheet[tmap.Sheets.Count];
                 for (int i = 0; i < tmap.Sheets.Count; i++)
                 {
                     tSheets[i] = (Sheet)tmap.Sheets[i];
                 }
-                int test = 0;
-                Sheet[] tSheets2 = new Sheet[tmap.Sheets.Count];
-                for (int j = 0; j < tsheetoder.Length; j++)
+                int tOrderedCount = 0;
+                Sheet[] tOrderedSheets = new Sheet[tmap.Sheets.Count];
+                for (int j = 0; j < tSheetOrder.Length; j++)
                 {
                     for (int k = 0; k < tSheets.Length; k++)
                     {
-                        if (tSheets[k].ObjectID != tsheetoder[j])
+                        if (tSheets[k].ObjectID != tSheetOrder[j])
                         {
                             continue;
                         }
-                        tSheets2[test] = tSheets[k];
-                        test++;
+                        tOrderedSheets[tOrderedCount] = tSheets[k];
+                        tOrderedCount++;
 
                     }
                 }
                 // Walking backwards adds the entries of the last listed sheet first, so earlier
                 // listed sheets are drawn later and end on top. For example, order [A, B] draws B,
                 // then A over it.
-                for (int i = tSheets2.Length - 1; i >= 0; i--)
+                for (int i = tOrderedSheets.Length - 1; i >= 0; i--)
                 {
-                    if (tSheets2[i] == null)
+                    if (tOrderedSheets[i] == null)
                     {
                         continue;
                     }
-                    if (tSheets2[i] is SpatialSheet)
+                    if (tOrderedSheets[i] is SpatialSheet)
                     {
-                        SpatialSheet tsheet = (SpatialSheet)tSheets2[i];
+                        SpatialSheet tsheet = (SpatialSheet)tOrderedSheets[i];
                         VisitSpatialSheet(tsheet);
                     }
                 }
@@ -131,52 +131,52 @@ namespace TALDANEX.Build.RasterizeBuilder
         private void VisitSpatialSheet(SpatialSheet spatialSheet)
         {
 
-            string[] tspatialSheetEntroder;
-            object tspatialsheetenroder = spatialSheet.GetAttrByName("SPATIALENTRYORDER");
+            string[] tEntryOrder;
+            object tEntryOrderValue = spatialSheet.GetAttrByName("SPATIALENTRYORDER");
             // The attribute can be DBNull when it was never set, so both DBNull and null fall back
             // to stored order.
-            if (tspatialsheetenroder != DBNull.Value && tspatialsheetenroder != null)
+            if (tEntryOrderValue != DBNull.Value && tEntryOrderValue != null)
             {
-                tspatialSheetEntroder = (string[])tspatialsheetenroder;
+                tEntryOrder = (string[])tEntryOrderValue;
             }
             else
             {
-                tspatialSheetEntroder = null;
+                tEntryOrder = null;
             }
             SheetEntry[] tSheetEntry = new SheetEntry[spatialSheet.SheetEntries.Count];
             for (int i = 0; i < spatialSheet.SheetEntries.Count; i++)
             {
                 tSheetEntry[i] = (SheetEntry)spatialSheet.SheetEntries[i];
             }
-            SheetEntry[] tSheetEntry2 = new SheetEntry[spatialSheet.SheetEntries.Count];
-            if (tspatialSheetEntroder != null)
+            SheetEntry[] tOrderedEntries = new SheetEntry[spatialSheet.SheetEntries.Count];
+            if (tEntryOrder != null)
             {
-                int test = 0;
-                for (int j = 0; j < tspatialSheetEntroder.Length; j++)
+                int tOrderedCount = 0;
+                for (int j = 0; j < tEntryOrder.Length; j++)
                 {
                     for (int k = 0; k < tSheetEntry.Length; k++)
                     {
-                        if (tSheetEntry[k].ObjectID != tspatialSheetEntroder[j])
+                        if (tSheetEntry[k].ObjectID != tEntryOrder[j])
                         {
                             continue;
                         }
-                        tSheetEntry2[test] = tSheetEntry[k];
-                        test++;
+                        tOrderedEntries[tOrderedCount] = tSheetEntry[k];
+                        tOrderedCount++;
 
                     }
                 }
                 // Reversed for the same reason as the sheets: the first ID in SPATIALENTRYORDER is
                 // added last and so draws on top.
-                for (int i = tSheetEntry2.Length - 1; i >= 0; i--)
+                for (int i = tOrderedEntries.Length - 1; i >= 0; i--)
                 {
-                    SheetEntry tsheetEntry = tSheetEntry2[i];
+                    SheetEntry tsheetEntry = tOrderedEntries[i];
 
                     if (tsheetEntry == null)
                     {
                         continue;
                     }
-                    VectorRasterizeReader tmapReader = new VectorRasterizeReader(m_DomModel, tsheetEntry, m_StorageCoordSystem, this.m_ViewCoordSystem, m_Map.Scale, this.m_Connection);
-                    m_LayerList.Add(new LayerItem(tmapReader, tsheetEntry));
+                    VectorRasterizeReader tEntryReader = new VectorRasterizeReader(m_DomModel, tsheetEntry, m_StorageCoordSystem, this.m_ViewCoordSystem, m_Map.Scale, this.m_Connection);
+                    m_LayerList.Add(new LayerItem(tEntryReader, tsheetEntry));
 
 
                 }
@@ -187,8 +187,8 @@ namespace TALDANEX.Build.RasterizeBuilder
                 {
 
                     SheetEntry tsheetEntry = (SheetEntry)spatialSheet.SheetEntries[i];
-                    VectorRasterizeReader tmapReader = new VectorRasterizeReader(m_DomModel, tsheetEntry, m_StorageCoordSystem, this.m_ViewCoordSystem, m_Map.Scale, this.m_Connection);
-                    m_LayerList.Add(new LayerItem(tmapReader, tsheetEntry));
+                    VectorRasterizeReader tEntryReader = new VectorRasterizeReader(m_DomModel, tsheetEntry, m_StorageCoordSystem, this.m_ViewCoordSystem, m_Map.Scale, this.m_Connection);
+                    m_LayerList.Add(new LayerItem(tEntryReader, tsheetEntry));
                 }
             }
         }
