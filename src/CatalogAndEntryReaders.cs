@@ -51,8 +51,8 @@ namespace TALDANEX.Build.RasterizeBuilder
                 // costs one map request and one coordinate-system query for each map in the
                 // catalog.
                 TALDANEX.Entities.MapEntities.Map aMap = m_ServerCallAgent.GetMapFullByMapID(m_MapList[i].ObjectID, m_Connection.SystemID);
-                double YHight = 0;
-                double XHight = 0;
+                double tZLow = 0;
+                double tZHigh = 0;
                 string tdata = m_ServerCallAgent.QueryCoordSysData(aMap.CoordinateSysID);
                 CoordSystem.CoordSystem tcoord = new CoordSystem.CoordSystem();
                 tcoord.Data = tdata;
@@ -62,8 +62,8 @@ namespace TALDANEX.Build.RasterizeBuilder
                 double tYLow = this.m_Dommodel.ModelRange.YLow;
                 double tXHigh = this.m_Dommodel.ModelRange.XHigh;
                 double tYHigh = this.m_Dommodel.ModelRange.YHigh;
-                tcoord.Transform(ref tXLow, ref tYLow, ref YHight, this.m_ViewCoordSys);
-                tcoord.Transform(ref tXHigh, ref tYHigh, ref XHight, this.m_ViewCoordSys);
+                tcoord.Transform(ref tXLow, ref tYLow, ref tZLow, this.m_ViewCoordSys);
+                tcoord.Transform(ref tXHigh, ref tYHigh, ref tZHigh, this.m_ViewCoordSys);
                 MapReader mapReader = new MapReader(this.m_Dommodel, aMap, tcoord, m_ViewCoordSys, m_Connection);
                 // Maps draw in the order they were collected, so a later map paints over an
                 // earlier one in the same tile.

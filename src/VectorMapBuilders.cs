@@ -47,9 +47,9 @@ namespace TALDANEX.Build.RasterizeBuilder
         /// </summary>
         public void Execute()
         {
-            IBlockReader mapReader = new MapCatalogReader(m_Dommodel, m_MapCatalog, m_Range, m_ViewCoordSys, m_Connection);
+            IBlockReader blockReader = new MapCatalogReader(m_Dommodel, m_MapCatalog, m_Range, m_ViewCoordSys, m_Connection);
             IBlockWriter blockWriter = new DOMBlockServerWriter(m_Connection, m_Dommodel.ID, m_Dommodel.CellSize);
-            ModelBuilder modelbuilder = new ModelBuilder(m_Dommodel, mapReader, blockWriter, m_Range, m_IProgress);
+            ModelBuilder modelbuilder = new ModelBuilder(m_Dommodel, blockReader, blockWriter, m_Range, m_IProgress);
             modelbuilder.Excute();
 
         }

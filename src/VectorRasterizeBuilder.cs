@@ -46,11 +46,11 @@ namespace TALDANEX.Build.RasterizeBuilder
         }
         public void Execute()
         {
-            IBlockReader mapReader = new VectorRasterizeReader(m_dommodel, m_SheetEntry, m_StorageCoordSys, m_ViewCoordSys, m_mapscale, m_Connection);
+            IBlockReader blockReader = new VectorRasterizeReader(m_dommodel, m_SheetEntry, m_StorageCoordSys, m_ViewCoordSys, m_mapscale, m_Connection);
             // The writer is created after the ID change so that tiles go to the entry's ID.
             // mapscale is passed to the reader but is not used in scale filtering there.
             IBlockWriter blockWriter = new DOMBlockServerWriter(m_Connection, m_dommodel.ID, m_dommodel.CellSize);
-            ModelBuilder modelbuilder = new ModelBuilder(m_dommodel, mapReader, blockWriter, m_Range, m_Progress);
+            ModelBuilder modelbuilder = new ModelBuilder(m_dommodel, blockReader, blockWriter, m_Range, m_Progress);
             modelbuilder.Excute();
 
         }
