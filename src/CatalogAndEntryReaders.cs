@@ -78,11 +78,11 @@ namespace TALDANEX.Build.RasterizeBuilder
         {
             for (int i = 0; i < mapCatalog.MapCatalogs.Count; i++)
             {
-                VisitMapCatalog((MapCatalog)mapCatalog.MapCatalogs[i]);
+                VisitMapCatalog(mapCatalog.MapCatalogs[i]);
             }
             for (int j = 0; j < mapCatalog.Maps.Count; j++)
             {
-                m_MapList.Add((TALDANEX.Entities.MapEntities.Map)mapCatalog.Maps[j]);
+                m_MapList.Add(mapCatalog.Maps[j]);
             }
         }
         #region 实现IBlockReader接口
@@ -92,8 +92,7 @@ namespace TALDANEX.Build.RasterizeBuilder
         /// </summary>
         public byte[] Read(int level, int row, int col, Range range)
         {
-            RenderableFlag tRenderableFlag = RenderableFlag.All;
-            m_DrawArgs2D = new DrawArgs2D(Color.White, Angle.Zero, range, tRenderableFlag, m_ViewCoordSys);
+            m_DrawArgs2D = new DrawArgs2D(Color.White, Angle.Zero, range, RenderableFlag.All, m_ViewCoordSys);
             m_DrawArgs2D.Height = m_Dommodel.CellSize;
             m_DrawArgs2D.Width = m_Dommodel.CellSize;
             // DisplayScale is set only for geographic or projected view systems. Any other type
@@ -170,8 +169,7 @@ namespace TALDANEX.Build.RasterizeBuilder
         /// </summary>
         public byte[] Read(int level, int row, int col, Range range)
         {
-            RenderableFlag tRenderableFlag = RenderableFlag.All;
-            m_DrawArgs2D = new DrawArgs2D(Color.White, Angle.Zero, range, tRenderableFlag, m_StoragecoordSys);
+            m_DrawArgs2D = new DrawArgs2D(Color.White, Angle.Zero, range, RenderableFlag.All, m_StoragecoordSys);
             m_DrawArgs2D.Height = m_DOMModel.CellSize;
             m_DrawArgs2D.Width = m_DOMModel.CellSize;
             Bitmap bitmap = new Bitmap(m_DOMModel.CellSize, m_DOMModel.CellSize, PixelFormat.Format32bppArgb);

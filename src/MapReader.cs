@@ -71,21 +71,20 @@ namespace TALDANEX.Build.RasterizeBuilder
         private void VisitSheets()
         {
 
-            TALDANEX.Entities.MapEntities.Map tmap = m_Map;
             // SHEETORDER lists sheet IDs. When it is set, sheets not listed are dropped and their
             // slots stay null at the end of the array. When it is absent, every sheet is used in
             // stored order. Like SPATIALENTRYORDER, it can be DBNull when it was never set.
-            string[] tSheetOrder = tmap.GetAttrByName("SHEETORDER") as string[];
+            string[] tSheetOrder = this.m_Map.GetAttrByName("SHEETORDER") as string[];
 
             if (tSheetOrder != null)
             {
-                Sheet[] tSheets = new Sheet[tmap.Sheets.Count];
-                for (int i = 0; i < tmap.Sheets.Count; i++)
+                Sheet[] tSheets = new Sheet[this.m_Map.Sheets.Count];
+                for (int i = 0; i < this.m_Map.Sheets.Count; i++)
                 {
-                    tSheets[i] = (Sheet)tmap.Sheets[i];
+                    tSheets[i] = this.m_Map.Sheets[i];
                 }
                 int tOrderedCount = 0;
-                Sheet[] tOrderedSheets = new Sheet[tmap.Sheets.Count];
+                Sheet[] tOrderedSheets = new Sheet[this.m_Map.Sheets.Count];
                 for (int j = 0; j < tSheetOrder.Length; j++)
                 {
                     for (int k = 0; k < tSheets.Length; k++)
@@ -117,11 +116,11 @@ namespace TALDANEX.Build.RasterizeBuilder
             }
             else
             {
-                for (int i = 0; i < tmap.Sheets.Count; i++)
+                for (int i = 0; i < this.m_Map.Sheets.Count; i++)
                 {
-                    if (tmap.Sheets[i] is SpatialSheet)
+                    if (this.m_Map.Sheets[i] is SpatialSheet)
                     {
-                        SpatialSheet tsheet = (SpatialSheet)tmap.Sheets[i];
+                        SpatialSheet tsheet = (SpatialSheet)this.m_Map.Sheets[i];
                         VisitSpatialSheet(tsheet);
                     }
                 }
@@ -146,7 +145,7 @@ namespace TALDANEX.Build.RasterizeBuilder
             SheetEntry[] tSheetEntry = new SheetEntry[spatialSheet.SheetEntries.Count];
             for (int i = 0; i < spatialSheet.SheetEntries.Count; i++)
             {
-                tSheetEntry[i] = (SheetEntry)spatialSheet.SheetEntries[i];
+                tSheetEntry[i] = spatialSheet.SheetEntries[i];
             }
             SheetEntry[] tOrderedEntries = new SheetEntry[spatialSheet.SheetEntries.Count];
             if (tEntryOrder != null)
@@ -186,7 +185,7 @@ namespace TALDANEX.Build.RasterizeBuilder
                 for (int i = 0; i < spatialSheet.SheetEntries.Count; i++)
                 {
 
-                    SheetEntry tsheetEntry = (SheetEntry)spatialSheet.SheetEntries[i];
+                    SheetEntry tsheetEntry = spatialSheet.SheetEntries[i];
                     VectorRasterizeReader tEntryReader = new VectorRasterizeReader(m_DomModel, tsheetEntry, m_StorageCoordSystem, this.m_ViewCoordSystem, m_Map.Scale, this.m_Connection);
                     m_LayerList.Add(new LayerItem(tEntryReader, tsheetEntry));
                 }
@@ -244,11 +243,10 @@ namespace TALDANEX.Build.RasterizeBuilder
         #region IBlockReader Members
         public byte[] Read(int level, int row, int col, Range range)
         {
-            RenderableFlag tRenderableFlag = RenderableFlag.All;
             // The DOMModel cell size wins whenever a model is present. Otherwise the size passed
             // to the constructor is used.
             int tCellSize = m_DomModel != null ? m_DomModel.CellSize : m_CellSize;
-            m_DrawArgs2D = new DrawArgs2D(Color.White, Angle.Zero, range, tRenderableFlag, m_ViewCoordSystem);
+            m_DrawArgs2D = new DrawArgs2D(Color.White, Angle.Zero, range, RenderableFlag.All, m_ViewCoordSystem);
             m_DrawArgs2D.Height = tCellSize;
             m_DrawArgs2D.Width = tCellSize;
             if (m_ViewCoordSystem.CoordSystemType == CoordSystem.CoordSystemType.Geographic)
