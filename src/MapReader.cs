@@ -283,9 +283,8 @@ namespace TALDANEX.Build.RasterizeBuilder
             m_DrawArgs2D.Graphics.Dispose();
             bitmap.Dispose();
             return stream.ToArray();
-            #endregion
-
         }
+        #endregion
         #region 类-本地读图
 
         /// <summary>
