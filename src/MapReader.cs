@@ -84,7 +84,7 @@ namespace TALDANEX.Build.RasterizeBuilder
                     tSheets[i] = this.m_Map.Sheets[i];
                 }
                 int tOrderedCount = 0;
-                Sheet[] tOrderedSheets = new Sheet[this.m_Map.Sheets.Count];
+                Sheet[] tSheets2 = new Sheet[this.m_Map.Sheets.Count];
                 for (int j = 0; j < tSheetOrder.Length; j++)
                 {
                     for (int k = 0; k < tSheets.Length; k++)
@@ -93,7 +93,7 @@ namespace TALDANEX.Build.RasterizeBuilder
                         {
                             continue;
                         }
-                        tOrderedSheets[tOrderedCount] = tSheets[k];
+                        tSheets2[tOrderedCount] = tSheets[k];
                         tOrderedCount++;
 
                     }
@@ -101,15 +101,15 @@ namespace TALDANEX.Build.RasterizeBuilder
                 // Walking backwards adds the entries of the last listed sheet first, so earlier
                 // listed sheets are drawn later and end on top. For example, order [A, B] draws B,
                 // then A over it.
-                for (int i = tOrderedSheets.Length - 1; i >= 0; i--)
+                for (int i = tSheets2.Length - 1; i >= 0; i--)
                 {
-                    if (tOrderedSheets[i] == null)
+                    if (tSheets2[i] == null)
                     {
                         continue;
                     }
-                    if (tOrderedSheets[i] is SpatialSheet)
+                    if (tSheets2[i] is SpatialSheet)
                     {
-                        SpatialSheet tsheet = (SpatialSheet)tOrderedSheets[i];
+                        SpatialSheet tsheet = (SpatialSheet)tSheets2[i];
                         VisitSpatialSheet(tsheet);
                     }
                 }
@@ -147,7 +147,7 @@ namespace TALDANEX.Build.RasterizeBuilder
             {
                 tSheetEntry[i] = spatialSheet.SheetEntries[i];
             }
-            SheetEntry[] tOrderedEntries = new SheetEntry[spatialSheet.SheetEntries.Count];
+            SheetEntry[] tSheetEntry2 = new SheetEntry[spatialSheet.SheetEntries.Count];
             if (tEntryOrder != null)
             {
                 int tOrderedCount = 0;
@@ -159,16 +159,16 @@ namespace TALDANEX.Build.RasterizeBuilder
                         {
                             continue;
                         }
-                        tOrderedEntries[tOrderedCount] = tSheetEntry[k];
+                        tSheetEntry2[tOrderedCount] = tSheetEntry[k];
                         tOrderedCount++;
 
                     }
                 }
                 // Reversed for the same reason as the sheets: the first ID in SPATIALENTRYORDER is
                 // added last and so draws on top.
-                for (int i = tOrderedEntries.Length - 1; i >= 0; i--)
+                for (int i = tSheetEntry2.Length - 1; i >= 0; i--)
                 {
-                    SheetEntry tsheetEntry = tOrderedEntries[i];
+                    SheetEntry tsheetEntry = tSheetEntry2[i];
 
                     if (tsheetEntry == null)
                     {

@@ -18,7 +18,7 @@ namespace TALDANEX.Build.RasterizeBuilder
         private DOMModel m_Dommodel;
         Range m_Range;
         IProgress m_IProgress;
-        string m_MapName;
+        string M_MapName;
         TALDANEX.CoordSystem.CoordSystem m_ViewCoordSys;
         private Connection m_Connection;
 
@@ -26,7 +26,7 @@ namespace TALDANEX.Build.RasterizeBuilder
         {
             set
             {
-                m_MapName = value;
+                M_MapName = value;
             }
         }
         /// <summary>
@@ -64,15 +64,15 @@ namespace TALDANEX.Build.RasterizeBuilder
         private DOMModel m_Dommodel;
         Range m_Range;
         IProgress m_IProgress;
-        string m_MapName;
-        CoordSystem.CoordSystem m_StorageCoordSys;
+        string M_MapName;
+        CoordSystem.CoordSystem m_StoreageCoordSys;
         TALDANEX.CoordSystem.CoordSystem m_ViewCoordSys;
         private Connection m_Connection;
         public string MapName
         {
             set
             {
-                m_MapName = value;
+                M_MapName = value;
             }
         }
         public VectorMapBuilder(TALDANEX.Entities.MapEntities.Map map, DOMModel dommodel, Range range, IProgress iprogress,TALDANEX.CoordSystem.CoordSystem StoreageCoordSys,TALDANEX.CoordSystem.CoordSystem viewCoordSys, Connection connection)
@@ -84,13 +84,13 @@ namespace TALDANEX.Build.RasterizeBuilder
             this.m_Dommodel.ID = this.m_Map.ObjectID;
             this.m_Range = range;
             this.m_IProgress = iprogress;
-            this.m_StorageCoordSys = StoreageCoordSys;
+            this.m_StoreageCoordSys = StoreageCoordSys;
             this.m_ViewCoordSys = viewCoordSys;
             this.m_Connection = connection;
         }
         public void Execute()
         {
-            IBlockReader mapReader = new MapReader(m_Dommodel, m_Map, m_StorageCoordSys, m_ViewCoordSys, m_Connection);
+            IBlockReader mapReader = new MapReader(m_Dommodel, m_Map, m_StoreageCoordSys, m_ViewCoordSys, m_Connection);
             // The writer must be created after the ID change in the constructor so that it picks
             // up the map's ID.
             IBlockWriter blockWriter = new DOMBlockServerWriter(m_Connection, m_Dommodel.ID, m_Dommodel.CellSize);

@@ -17,7 +17,7 @@ namespace TALDANEX.Build.RasterizeBuilder
         private DOMModel m_dommodel;
         Range m_Range;
         IProgress m_Progress;
-        string m_MapName;
+        string M_MapName;
         TALDANEX.CoordSystem.CoordSystem m_StorageCoordSys;
         CoordSystem.CoordSystem m_ViewCoordSys;
         double m_mapscale;
@@ -27,7 +27,7 @@ namespace TALDANEX.Build.RasterizeBuilder
         {
             set
             {
-                m_MapName = value;
+                M_MapName = value;
             }
         }
         public VectorRasterizeBuilder(SheetEntry sheetentry, DOMModel dommodel, Range range, IProgress progress,TALDANEX.CoordSystem.CoordSystem StorageCoordSys, CoordSystem.CoordSystem ViewCoordSys,double mapscale, Connection connection)
